@@ -28,6 +28,39 @@ internal static class Hud
 	static float _editingUntil;
 
 	/// <summary>
+	/// Every frame: the panels on the mission HUD, left to the HUD editor while it works on them, shown
+	/// while there is a quest to show and the shop does not cover the field.
+	/// </summary>
+	internal static void Tick()
+	{
+		if (Time.unscaledTime < _editingUntil)
+			return;
+		if (!PinnedQuestsMod.Show.Value)
+		{
+			_dragging = false;
+			SetVisible(false);
+			return;
+		}
+		if (!EnsureRoot())
+			return;
+
+		// Contents refresh at most twice a second, while size and position apply every frame.
+		if (Time.unscaledTime >= _nextUpdate)
+		{
+			_nextUpdate = Time.unscaledTime + 0.5f;
+			_cards.Refresh(samplesIfEmpty: false);
+		}
+		_cards.Place();
+
+		var visible = _cards.Count > 0 && !ShopOpen();
+		SetVisible(visible);
+		if (visible)
+			Mouse();
+		else
+			_dragging = false;
+	}
+
+	/// <summary>
 	/// The panels on the mission HUD, shown with examples when nothing is pinned, for the HUD editor to
 	/// work on live. Returns null while no HUD canvas is found.
 	/// </summary>

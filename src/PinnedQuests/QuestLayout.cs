@@ -1,0 +1,10 @@
+namespace PinnedQuests
+{
+    /// <summary>How the quest cards line up on the HUD.</summary>
+    public enum QuestLayout
+    {
+        Vertical,
+        Horizontal,
+        Grid
+    }
+}
