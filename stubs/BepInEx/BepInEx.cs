@@ -251,7 +251,7 @@ namespace BepInEx.Configuration
             _value = Accept(defaultValue);
         }
 
-        /// <summary>Kept within the acceptable values; a change is saved when the file saves on every set.</summary>
+        /// <summary>Kept within the acceptable values; a change is saved.</summary>
         public T Value
         {
             get => _value;
@@ -311,8 +311,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        public bool SaveOnConfigSet { get; set; } = true;
-
         /// <summary>The setting, with the value that the file holds for it, else its default.</summary>
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
@@ -332,12 +330,10 @@ namespace BepInEx.Configuration
             return entry;
         }
 
+        /// <summary>Every set value is written at once.</summary>
         internal void OnSettingChanged()
         {
-            if (SaveOnConfigSet)
-            {
-                Save();
-            }
+            Save();
         }
 
         /// <summary>Writes every setting by section, each with its description, range and default.</summary>

@@ -254,10 +254,6 @@ namespace UnityEngine
 
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
 
-        public int childCount => Children.Count;
-
-        public Transform GetChild(int index) => Children[index];
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             this.parent?.Children.Remove(this);
