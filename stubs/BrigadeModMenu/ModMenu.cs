@@ -87,7 +87,11 @@ namespace BrigadeModMenu
 
         public Page List(Func<IList<ListEntry>> entries, Func<string> empty) => Add(new Row
         {
-            Text = () => entries().Count == 0 ? empty() : string.Join("\n", entries().Select(e => e.Text + "  [" + e.Button.Label + "]")),
+            Text = () =>
+            {
+                IList<ListEntry> list = entries();
+                return list.Count == 0 ? empty() : string.Join("\n", list.Select(e => e.Text + "  [" + e.Button.Label + "]"));
+            },
             Buttons = () => entries().Select(e => e.Button)
         });
 
