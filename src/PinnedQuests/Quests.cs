@@ -99,7 +99,7 @@ namespace PinnedQuests
         /// <summary>
         /// The quest's text: whatever the Quests menu showed (remembered by the mod), otherwise
         /// whatever the game's string table says, otherwise the name made readable. The table text
-        /// is fixed per session.
+        /// is fixed per session once the quest's target is known.
         /// </summary>
         public static string Text(ChallengeId id)
         {
@@ -134,9 +134,12 @@ namespace PinnedQuests
                 text = Placeholder.Replace(template, target.ToString("N0"));
             }
 
-            // Whatever is worked out first, table text or readable name, is kept for the session.
-            // Remembered menu text still takes precedence.
-            FromTable[id] = text;
+            // Whatever is worked out first, table text or readable name, is kept for the session,
+            // but table text only once the target is known. Remembered menu text still takes precedence.
+            if (string.IsNullOrEmpty(template) || Config(id) != null)
+            {
+                FromTable[id] = text;
+            }
             return text;
         }
 

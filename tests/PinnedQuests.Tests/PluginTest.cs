@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using PinnedQuests;
 using UnityEngine;
@@ -14,7 +16,7 @@ using Xunit;
 namespace PinnedQuests.Tests
 {
     /// <summary>
-    /// Each test is a new session: the scene, pins and texts of earlier tests are gone, the game's quests
+    /// Each test is a new session: the scene, pins, texts and quest facts of earlier tests are gone, the game's quests
     /// and the player's progress are set up, and the plugin's config folder and log are the test's own.
     /// </summary>
     public abstract class PluginTest : IDisposable
@@ -35,6 +37,8 @@ namespace PinnedQuests.Tests
             }
             PinnedQuestsMod.Pinned.Clear();
             PinnedQuestsMod.Texts.Clear();
+            typeof(Quests).GetField("_configs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ((IDictionary)typeof(Quests).GetField("FromTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Mouse.current = null;
             StoreManager.Instance = null;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;

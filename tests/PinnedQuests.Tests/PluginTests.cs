@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BrigadeModMenu;
 using Example;
@@ -152,6 +153,11 @@ namespace PinnedQuests.Tests
             Start();
             PinnedQuestsMod.RememberText(ReachLevel20, "Reach level twenty");
             Progress.Completed.Add(ReachLevel20);
+            List<ChallengeConfiguration> configs = ChallengeConfigurationRepository.Get();
+            ChallengeConfiguration[] loaded = configs.ToArray();
+            configs.Clear();
+            Quests.Text(KillEnemies); // an early frame: the quest list isn't ready yet
+            configs.AddRange(loaded);
 
             Assert.Equal("Reach level twenty", Quests.Text(ReachLevel20));
             Assert.Equal("Defeat 1,000 enemies", Quests.Text(KillEnemies));
