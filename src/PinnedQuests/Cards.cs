@@ -148,13 +148,13 @@ internal sealed class Cards
 
 	Card Make(Card card)
 	{
-		var go = new GameObject("Quest").AddComponent<RectTransform>();
-		go.SetParent(Root, false);
-		card.Go = go.gameObject;
+		var panel = new GameObject("Quest").AddComponent<RectTransform>();
+		panel.SetParent(Root, false);
+		card.Go = panel.gameObject;
 
 		// The background fills the panel and takes no part in its layout.
 		var backdrop = new GameObject("Background").AddComponent<RectTransform>();
-		backdrop.SetParent(go, false);
+		backdrop.SetParent(panel, false);
 		backdrop.anchorMin = Vector2.zero;
 		backdrop.anchorMax = Vector2.one;
 		backdrop.offsetMin = backdrop.offsetMax = Vector2.zero;
@@ -173,7 +173,7 @@ internal sealed class Cards
 		row.childForceExpandWidth = false;
 
 		var icon = new GameObject("Icon").AddComponent<Image>();
-		icon.rectTransform.SetParent(go, false);
+		icon.rectTransform.SetParent(panel, false);
 		icon.preserveAspect = true;
 		icon.raycastTarget = false;
 		var iconSize = icon.gameObject.AddComponent<LayoutElement>();
@@ -181,7 +181,7 @@ internal sealed class Cards
 		card.Icon = icon;
 
 		var info = new GameObject("Info").AddComponent<RectTransform>();
-		info.SetParent(go, false);
+		info.SetParent(panel, false);
 		var column = info.gameObject.AddComponent<VerticalLayoutGroup>();
 		column.spacing = 6f;
 		column.childControlWidth = column.childControlHeight = true;
@@ -263,12 +263,12 @@ internal sealed class Cards
 		var colors = parts[1].Split(',');
 		// A missing or unreadable colour component counts as 1. For example, "0.5,0.5" gives (0.5,
 		// 0.5, 1, 1).
-		float W(int i) => colors.Length > i && float.TryParse(colors[i], NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 1f;
+		float Channel(int i) => colors.Length > i && float.TryParse(colors[i], NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 1f;
 
 		bg.sprite = _style;
 		// Without a readable fourth part, the background is Sliced.
 		bg.type = parts.Length > 3 && int.TryParse(parts[3], out var type) ? (Image.Type)type : Image.Type.Sliced;
-		bg.color = new Color(W(0), W(1), W(2), W(3));
+		bg.color = new Color(Channel(0), Channel(1), Channel(2), Channel(3));
 		// A zero, negative or unreadable scale leaves the Image's multiplier as it is.
 		if (float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var scale) && scale > 0f)
 			bg.pixelsPerUnitMultiplier = scale;

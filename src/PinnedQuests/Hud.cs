@@ -112,9 +112,9 @@ internal static class Hud
 
 		Canvas canvas = null;
 		// The spell slots only exist in a mission, so their root canvas is the wanted one.
-		foreach (var position in UnityEngine.Object.FindObjectsOfType<SpellSlotsDisplay>())
+		foreach (var slots in UnityEngine.Object.FindObjectsOfType<SpellSlotsDisplay>())
 		{
-			canvas = position.GetComponentInParent<Canvas>()?.rootCanvas;
+			canvas = slots.GetComponentInParent<Canvas>()?.rootCanvas;
 			if (canvas != null) break;
 		}
 		if (canvas == null)
@@ -138,7 +138,7 @@ internal static class Hud
 
 		// Screen pixels become canvas units through the canvas's scale factor.
 		Camera camera = _canvas != null && _canvas.renderMode != RenderMode.ScreenSpaceOverlay ? _canvas.worldCamera : null;
-		var rate = _canvas != null ? _canvas.scaleFactor : 1f;
+		var scaleFactor = _canvas != null ? _canvas.scaleFactor : 1f;
 
 		var canvasRect = _canvas != null ? _canvas.GetComponent<RectTransform>() : null;
 
@@ -146,7 +146,7 @@ internal static class Hud
 		{
 			// Pixels are divided by the scale factor. X is subtracted because it counts leftward:
 			// at scale 2, moving 100 px right lowers X by 50.
-			var delta = (pos - _dragStart) / rate;
+			var delta = (pos - _dragStart) / scaleFactor;
 			PinnedQuestsMod.OffsetX.Value = Mathf.Round(_offsetStart.x - delta.x);
 			PinnedQuestsMod.OffsetY.Value = Mathf.Round(_offsetStart.y + delta.y);
 			_cards.Clamp(canvasRect);

@@ -200,12 +200,12 @@ namespace PinnedQuests
                 return;
             }
 
-            string rendered = null; // the table key the rendered text came from, if it says
+            string key = null; // the table key the rendered text came from, if it says
             // Reading the key can throw. It then stays null, and the text is skipped.
-            try { rendered = localizer.StringReference?.TableEntryReference.Key; } catch { }
+            try { key = localizer.StringReference?.TableEntryReference.Key; } catch { }
 
             // only text from the quest's own description key
-            if (rendered != $"Challenge_{id}")
+            if (key != $"Challenge_{id}")
             {
                 return;
             }
