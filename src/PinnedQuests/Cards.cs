@@ -158,8 +158,7 @@ internal sealed class Cards
 		backdrop.anchorMin = Vector2.zero;
 		backdrop.anchorMax = Vector2.one;
 		backdrop.offsetMin = backdrop.offsetMax = Vector2.zero;
-		var ignore = backdrop.gameObject.AddComponent<LayoutElement>();
-		ignore.ignoreLayout = true;
+		backdrop.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 		var image = backdrop.gameObject.AddComponent<Image>();
 		image.raycastTarget = true;
 		if (!ApplyStyle(image)) image.color = new Color(0f, 0f, 0f, 0.6f);

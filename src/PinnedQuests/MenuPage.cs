@@ -10,7 +10,7 @@ namespace PinnedQuests;
 /// </summary>
 internal static class MenuPage
 {
-	/// <summary>Called by TryRegisterMenu only when the assembly resolved without throwing.</summary>
+	/// <summary>Called by PinnedQuestsMod.RegisterMenu only when the assembly resolved without throwing.</summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void Register()
 	{
@@ -56,8 +56,7 @@ internal static class MenuPage
 		var entries = new List<ListEntry>();
 		foreach (var id in PinnedQuestsMod.Pinned)
 		{
-			var quest = id;
-			entries.Add(new ListEntry(Quests.Text(quest), new MenuButton("Unpin", () => PinnedQuestsMod.Toggle(quest), false)));
+			entries.Add(new ListEntry(Quests.Text(id), new MenuButton("Unpin", () => PinnedQuestsMod.Toggle(id), false)));
 		}
 		return entries;
 	}
